@@ -5,7 +5,6 @@ using Unity.Services.Authentication;
 using Unity.Services.Lobbies;
 using Unity.Services.Lobbies.Models;
 using TMPro;
-using Solana.Unity.SDK.Example;
 using System.Threading.Tasks;
 using Solana.Unity.SDK;
 using System.Collections.Generic;
