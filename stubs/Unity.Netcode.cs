@@ -177,7 +177,7 @@ namespace Unity.Netcode
         [NonSerialized] bool spawned;
         [NonSerialized] ulong ownerClientId;
 
-        public bool IsSpawned => spawned;
+        internal bool IsSpawned => spawned;
         public ulong OwnerClientId => ownerClientId;
 
         public void Spawn(bool destroyWithScene = false) => SpawnWithOwner(0);
@@ -225,21 +225,7 @@ namespace Unity.Netcode
     {
         public NetworkManager NetworkManager => NetworkManager.Singleton;
 
-        public NetworkObject NetworkObject
-        {
-            get
-            {
-                for (Transform t = transform; t != null; t = t.parent)
-                {
-                    NetworkObject networkObject = t.GetComponent<NetworkObject>();
-                    if (networkObject != null)
-                    {
-                        return networkObject;
-                    }
-                }
-                return null;
-            }
-        }
+        public NetworkObject NetworkObject => GetComponentInParent<NetworkObject>();
 
         public bool IsServer => NetworkManager != null && NetworkManager.IsServer;
         public bool IsClient => NetworkManager != null && NetworkManager.IsClient;
@@ -323,7 +309,5 @@ namespace Unity.Networking.Transport.Relay
     /// <summary>Where the transport reaches the relay (transport package).</summary>
     public struct RelayServerData
     {
-        public Guid AllocationId;
-        public string ConnectionType;
     }
 }

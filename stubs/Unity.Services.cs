@@ -92,7 +92,6 @@ namespace Unity.Services.Lobbies
                 HostId = options.Player.Id,
                 Players = new List<Player> { options.Player.Copy() },
                 Data = new Dictionary<string, DataObject>(options.Data ?? new Dictionary<string, DataObject>()),
-                LastUpdated = DateTime.UtcNow,
             };
             lobbies[lobby.Id] = lobby;
             return Task.FromResult(lobby);
@@ -112,7 +111,6 @@ namespace Unity.Services.Lobbies
                 throw new LobbyServiceException($"Lobby {lobby.Name} is full");
             }
             lobby.Players.Add(options.Player.Copy());
-            lobby.LastUpdated = DateTime.UtcNow;
             return Task.FromResult(lobby);
         }
 
@@ -125,7 +123,6 @@ namespace Unity.Services.Lobbies
             {
                 player.Data[entry.Key] = entry.Value;
             }
-            lobby.LastUpdated = DateTime.UtcNow;
             return Task.FromResult(lobby);
         }
 
@@ -137,14 +134,13 @@ namespace Unity.Services.Lobbies
             {
                 lobby.Data[entry.Key] = entry.Value;
             }
-            lobby.LastUpdated = DateTime.UtcNow;
             return Task.FromResult(lobby);
         }
 
-        /// <summary>Tells the service the host is still there.</summary>
+        /// <summary>Tells the service the host is still there; lobbies here never expire.</summary>
         public Task SendHeartbeatPingAsync(string lobbyId)
         {
-            Find(lobbyId).LastUpdated = DateTime.UtcNow;
+            Find(lobbyId);
             return Task.CompletedTask;
         }
     }
@@ -161,7 +157,6 @@ namespace Unity.Services.Lobbies.Models
         public string HostId { get; internal set; }
         public List<Player> Players { get; internal set; }
         public Dictionary<string, DataObject> Data { get; internal set; }
-        public DateTime LastUpdated { get; internal set; }
     }
 
     public class Player
@@ -188,12 +183,11 @@ namespace Unity.Services.Lobbies.Models
             Private,
         }
 
-        public VisibilityOptions Visibility { get; }
         public string Value { get; }
 
+        /// <summary>Every player here sees all data, whatever its visibility.</summary>
         public PlayerDataObject(VisibilityOptions visibility, string value = null)
         {
-            Visibility = visibility;
             Value = value;
         }
     }
@@ -207,12 +201,11 @@ namespace Unity.Services.Lobbies.Models
             Private,
         }
 
-        public VisibilityOptions Visibility { get; }
         public string Value { get; }
 
+        /// <summary>Every player here sees all data, whatever its visibility.</summary>
         public DataObject(VisibilityOptions visibility, string value = null)
         {
-            Visibility = visibility;
             Value = value;
         }
     }
@@ -271,7 +264,7 @@ namespace Unity.Services.Relay
             {
                 throw new RelayServiceException($"Join code {joinCode} not found");
             }
-            return Task.FromResult(new JoinAllocation { AllocationId = Guid.NewGuid() });
+            return Task.FromResult(new JoinAllocation());
         }
     }
 }
@@ -285,16 +278,13 @@ namespace Unity.Services.Relay.Models
 
     public class JoinAllocation
     {
-        public Guid AllocationId { get; internal set; }
     }
 
-    /// <summary>Turns an allocation into the data the transport connects with.</summary>
+    /// <summary>Turns an allocation into the data the transport connects with; one process needs none.</summary>
     public static class AllocationUtils
     {
-        public static RelayServerData ToRelayServerData(Allocation allocation, string connectionType) =>
-            new RelayServerData { AllocationId = allocation.AllocationId, ConnectionType = connectionType };
+        public static RelayServerData ToRelayServerData(Allocation allocation, string connectionType) => new RelayServerData();
 
-        public static RelayServerData ToRelayServerData(JoinAllocation allocation, string connectionType) =>
-            new RelayServerData { AllocationId = allocation.AllocationId, ConnectionType = connectionType };
+        public static RelayServerData ToRelayServerData(JoinAllocation allocation, string connectionType) => new RelayServerData();
     }
 }

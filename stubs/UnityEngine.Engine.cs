@@ -353,7 +353,7 @@ namespace UnityEngine
                 bool engineType = type.Assembly == typeof(Engine).Assembly;
                 foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (field.IsNotSerialized || (!engineType && !field.IsPublic && field.GetCustomAttribute<SerializeField>() == null))
+                    if (field.Attributes.HasFlag(FieldAttributes.NotSerialized) || (!engineType && !field.IsPublic && field.GetCustomAttribute<SerializeField>() == null))
                     {
                         continue;
                     }

@@ -38,9 +38,6 @@ namespace UnityEngine
         public override int GetHashCode() => RuntimeHelpers.GetHashCode(this);
         public override string ToString() => $"{name} ({GetType().FullName})";
 
-        public static T Instantiate<T>(T original) where T : Object =>
-            Engine.Instantiate(original, null, null, null);
-
         public static T Instantiate<T>(T original, Transform parent) where T : Object =>
             Engine.Instantiate(original, parent, null, null);
 
@@ -75,10 +72,6 @@ namespace UnityEngine
         public string tag { get; set; } = "Untagged";
         public int layer { get; set; }
         public Transform transform { get; }
-
-        public GameObject() : this("New Game Object")
-        {
-        }
 
         public GameObject(string name, params Type[] components)
         {
@@ -186,6 +179,20 @@ namespace UnityEngine
         public T GetComponent<T>() => gameObject.GetComponent<T>();
         public T GetComponentInChildren<T>() => gameObject.GetComponentInChildren<T>();
         public T[] GetComponentsInChildren<T>() => gameObject.GetComponentsInChildren<T>();
+
+        /// <summary>The first such component on this object or the nearest parent that has one.</summary>
+        internal T GetComponentInParent<T>() where T : Component
+        {
+            for (Transform t = transform; t != null; t = t.parent)
+            {
+                T component = t.GetComponent<T>();
+                if (component != null)
+                {
+                    return component;
+                }
+            }
+            return null;
+        }
     }
 
     /// <summary>Position, rotation and place in the hierarchy; children follow their parent.</summary>

@@ -16,21 +16,7 @@ namespace UnityEngine
         internal abstract (Vector3 min, Vector3 max) Box();
 
         /// <summary>The body on this object or the nearest parent.</summary>
-        internal Rigidbody attachedRigidbody
-        {
-            get
-            {
-                for (Transform t = transform; t != null; t = t.parent)
-                {
-                    Rigidbody body = t.GetComponent<Rigidbody>();
-                    if (body != null)
-                    {
-                        return body;
-                    }
-                }
-                return null;
-            }
-        }
+        internal Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
     }
 
     /// <summary>An axis-aligned box; rotation and scale are ignored.</summary>
@@ -76,8 +62,6 @@ namespace UnityEngine
     public struct RaycastHit
     {
         public Collider collider { get; internal set; }
-        public Vector3 point { get; internal set; }
-        public float distance { get; internal set; }
     }
 
     /// <summary>Queries over the colliders of the scene, and the physics step of each frame.</summary>
@@ -120,7 +104,7 @@ namespace UnityEngine
                 if (!inside && enter <= exit && enter <= maxDistance && enter < nearest)
                 {
                     nearest = enter;
-                    hitInfo = new RaycastHit { collider = c, point = origin + direction * enter, distance = enter };
+                    hitInfo = new RaycastHit { collider = c };
                 }
             }
             return hitInfo.collider != null;
