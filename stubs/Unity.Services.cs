@@ -46,6 +46,7 @@ namespace Unity.Services.Lobbies
         }
     }
 
+    /// <summary>What a new lobby starts with: its host and its data.</summary>
     public class CreateLobbyOptions
     {
         public bool? IsPrivate { get; set; }
@@ -53,16 +54,19 @@ namespace Unity.Services.Lobbies
         public Dictionary<string, DataObject> Data { get; set; }
     }
 
+    /// <summary>Who joins.</summary>
     public class JoinLobbyByIdOptions
     {
         public Player Player { get; set; }
     }
 
+    /// <summary>Player data to merge.</summary>
     public class UpdatePlayerOptions
     {
         public Dictionary<string, PlayerDataObject> Data { get; set; }
     }
 
+    /// <summary>Lobby data to merge.</summary>
     public class UpdateLobbyOptions
     {
         public Dictionary<string, DataObject> Data { get; set; }
@@ -148,6 +152,7 @@ namespace Unity.Services.Lobbies
 
 namespace Unity.Services.Lobbies.Models
 {
+    /// <summary>A lobby: its host, players and data.</summary>
     public class Lobby
     {
         public string Id { get; internal set; }
@@ -159,6 +164,7 @@ namespace Unity.Services.Lobbies.Models
         public Dictionary<string, DataObject> Data { get; internal set; }
     }
 
+    /// <summary>A lobby member and its data.</summary>
     public class Player
     {
         public string Id { get; }
@@ -174,6 +180,7 @@ namespace Unity.Services.Lobbies.Models
         internal Player Copy() => new Player(Id, data: new Dictionary<string, PlayerDataObject>(Data ?? new Dictionary<string, PlayerDataObject>()));
     }
 
+    /// <summary>One value of a player's data.</summary>
     public class PlayerDataObject
     {
         public enum VisibilityOptions
@@ -192,6 +199,7 @@ namespace Unity.Services.Lobbies.Models
         }
     }
 
+    /// <summary>One value of a lobby's data.</summary>
     public class DataObject
     {
         public enum VisibilityOptions
@@ -210,6 +218,7 @@ namespace Unity.Services.Lobbies.Models
         }
     }
 
+    /// <summary>The lobbies a query found.</summary>
     public class QueryResponse
     {
         public List<Lobby> Results { get; internal set; }
@@ -271,11 +280,13 @@ namespace Unity.Services.Relay
 
 namespace Unity.Services.Relay.Models
 {
+    /// <summary>A host's place on the relay.</summary>
     public class Allocation
     {
         public Guid AllocationId { get; internal set; }
     }
 
+    /// <summary>A client's place on the relay, reached through a join code.</summary>
     public class JoinAllocation
     {
     }

@@ -36,6 +36,7 @@ namespace UnityEngine.UI
     /// <summary>A clickable button; the example clicks it by invoking onClick.</summary>
     public class Button : Behaviour
     {
+        /// <summary>The button's click listeners.</summary>
         public class ButtonClickedEvent : Events.UnityEvent
         {
         }
