@@ -125,9 +125,9 @@ namespace UnityEngine
                 building--;
             }
             // The engine fills a scene's fields before any Awake, so Awake waits for the builder.
-            foreach (GameObject go in SceneObjects())
+            foreach (MonoBehaviour mb in SceneObjects().SelectMany(go => go.components.OfType<MonoBehaviour>()).ToList())
             {
-                AwakeTree(go);
+                TryAwake(mb);
             }
         }
 

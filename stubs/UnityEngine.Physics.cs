@@ -184,7 +184,8 @@ namespace UnityEngine
         static void Move(Rigidbody body, List<Collider> colliders)
         {
             List<Collider> own = body.gameObject.components.OfType<Collider>().Where(c => c.enabled && !c.isTrigger).ToList();
-            List<Collider> solid = colliders.Where(c => !c.isTrigger && !body.gameObject.Tree().Contains(c.gameObject)).ToList();
+            List<GameObject> hierarchy = body.gameObject.Tree().ToList();
+            List<Collider> solid = colliders.Where(c => !c.isTrigger && !hierarchy.Contains(c.gameObject)).ToList();
             for (int axis = 0; axis < 3; axis++)
             {
                 Vector3 step = Vector3.zero;
