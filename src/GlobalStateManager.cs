@@ -108,7 +108,7 @@ public class GlobalStateManager : NetworkBehaviour
         alivePlayers.Value--;
 
         // With two players, one death brings the count to 1. The loop then picks the first living
-        // player, and if everyone died together it picks none.
+        // player, and if everyone died together it picks none and the round restarts without one.
         if (alivePlayers.Value <= 1)
         {
             // Find the last alive player and set them as winner
@@ -126,6 +126,10 @@ public class GlobalStateManager : NetworkBehaviour
                         break;
                     }
                 }
+            }
+            if (winningPlayerId.Value == NoWinner)
+            {
+                StartCoroutine(RestartGameAfterDelay(5.0f));
             }
         }
     }

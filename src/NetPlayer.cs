@@ -54,8 +54,6 @@ public class NetPlayer : NetworkBehaviour
         myTransform = transform;
         playerCollider = GetComponent<Collider>();
 
-        if (!IsOwner) return;
-
         Transform baseTransform = myTransform.Find("Base");
         if (baseTransform != null)
         {
@@ -302,7 +300,8 @@ public class NetPlayer : NetworkBehaviour
         
         int randomIndex = Random.Range(0, potentialPositions.Length);
         
-        while(Physics.CheckSphere(potentialPositions[randomIndex], 0.5f))
+        // Each point is tried once; when all are taken the random one is used anyway
+        for(int tries = 0; tries < potentialPositions.Length && Physics.CheckSphere(potentialPositions[randomIndex], 0.5f); tries++)
         {
             randomIndex = (randomIndex + 1) % potentialPositions.Length;
         }

@@ -192,4 +192,35 @@ public class ArenaTests
         Play.Do("hold D 0.2");
         Assert.Equal(respawned.x + 1, host.transform.position.x, 2);
     }
+
+    [Fact]
+    public void FireKillingAnotherClientsPlayerStopsItsAnimatorForTheRagdoll()
+    {
+        Host(withClient: true);
+        // The host drops at (1,2) and takes cover at (2,1); the client's player stands at (1,1).
+        Play.Do("hold W 0.2", "press Space", "hold S 0.2", "hold D 0.2");
+        NetPlayer client = Player(1);
+        client.transform.position = new Vector3(1, 0, 1);
+        Play.Do("wait 3");
+        Assert.False(client.IsAlive());
+        Assert.False(client.transform.Find("Base").GetComponent<Animator>().enabled);
+        Assert.Equal("Player 0 Wins!", Play.Get<TMPro.TMP_Text>("Canvas/StateText").text);
+    }
+
+    [Fact]
+    public void ALoneHostWhoDiesRespawnsThoughAFloorTouchesEveryRespawnPoint()
+    {
+        Host();
+        // A floor with its top at y 0 under the arena and the respawn points around it.
+        var floor = new GameObject("Floor", typeof(BoxCollider)).GetComponent<BoxCollider>();
+        floor.center = new Vector3(0, -0.5f, 0);
+        floor.size = new Vector3(40, 1, 40);
+        Play.Do("press Space", "wait 3.2");
+        Assert.False(Player(0).IsAlive());
+        Assert.Equal("Players Alive: 0", Play.Get<TMPro.TMP_Text>("Canvas/StateText").text);
+
+        Play.Do("wait 5");
+        Assert.True(Player(0).IsAlive());
+        Assert.Equal("Players Alive: 1", Play.Get<TMPro.TMP_Text>("Canvas/StateText").text);
+    }
 }
