@@ -12,7 +12,7 @@ public class TrackManager : MonoBehaviour
     public int segmentsOnScreen = 5;
     public float segmentLength = 20f;
     public float gapBetweenSegments = 0f; // No gap needed
-    public float slopeAngleX = -10f; // X-axis rotation for downhill slope
+    public float slopeAngleX = 10f; // X-axis rotation for downhill slope
     public float spawnBufferZ = 20f; // How far ahead of the player to spawn new segments
     [Header("References")]
     public Transform player;
@@ -86,7 +86,7 @@ public class TrackManager : MonoBehaviour
 
         // Calculate slope height and next spawn position
         float angleRadians = slopeAngleX * Mathf.Deg2Rad;
-        // Example: slope -10° and length 20 give a height step of sin 10° × 20 ≈ 3.47 and a depth
+        // Example: slope 10° and length 20 give a height step of sin 10° × 20 ≈ 3.47 and a depth
         // step of cos 10° × 20 ≈ 19.70. Abs keeps the height step positive, and cos gives the same
         // value for either sign.
         float heightStep = Mathf.Sin(Mathf.Abs(angleRadians)) * (segmentLength + gapBetweenSegments);

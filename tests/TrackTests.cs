@@ -17,6 +17,12 @@ public class TrackTests
             Assert.Equal(19.696f * i, first[i].z, 2);
         }
 
+        // Each segment slopes down to where the next one starts.
+        foreach (GameObject segment in Play.Roots("SegmentA(Clone)").Concat(Play.Roots("SegmentB(Clone)")))
+        {
+            Assert.Equal(-3.473f, (segment.transform.forward * 20).y, 2);
+        }
+
         Play.Do("wait 4");
         float skier = GameObject.Find("Skier").transform.position.z;
         float[] later = Play.Roots("SegmentA(Clone)").Concat(Play.Roots("SegmentB(Clone)")).Select(s => s.transform.position.z).ToArray();
