@@ -206,11 +206,20 @@ public class LobbyManagerOLD : MonoBehaviour
     // Lobby Heartbeat
     async void LobbyHeartbeat()
     {
-        // Sends a ping every 15 seconds with no exit condition. It reads the lobbyId field on each
-        // pass, so the pings follow whatever that field holds at that moment.
-        while (true)
+        // Sends a ping every 15 seconds for the lobby it was started for, until this manager is
+        // destroyed (the game scene has loaded) or a newly created lobby takes its place. A failed
+        // ping is logged and the next one is still sent.
+        string heartbeatLobbyId = lobbyId;
+        while (this != null && lobbyId == heartbeatLobbyId)
         {
-            await LobbyService.Instance.SendHeartbeatPingAsync(lobbyId);
+            try
+            {
+                await LobbyService.Instance.SendHeartbeatPingAsync(lobbyId);
+            }
+            catch (LobbyServiceException e)
+            {
+                Debug.LogWarning($"Heartbeat failed: {e.Message}");
+            }
             await Task.Delay(15000);
         }
     }
