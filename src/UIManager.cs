@@ -95,7 +95,7 @@ public class UiManager : MonoBehaviour
             // The async void call means the text updates on a later frame, and any exception is
             // not passed back to UpdateWalletAddress.
             var balance = await Web3.Instance.WalletBase.GetBalance(Commitment.Confirmed); // Requires async/await
-            balanceText.text = balance.ToString() + " ETH";
+            balanceText.text = balance.ToString() + " SOL";
         }
     }
 

@@ -30,7 +30,7 @@ public class MenuTests
         Assert.NotNull(GameObject.Find("PlayerPrefab"));
         Assert.Equal(Web3.Instance.WalletBase.Account.PublicKey.ToString(), Text("Canvas/WalletAddress"));
         Assert.Equal(Environment.UserName, Text("Canvas/Username"));
-        Assert.Equal("0 ETH", Text("Canvas/Balance"));
+        Assert.Equal("0 SOL", Text("Canvas/Balance"));
         Assert.Equal(Environment.UserName, PlayerPrefs.GetString("Username"));
         Assert.Equal(RpcCluster.DevNet, Web3.Instance.WalletBase.RpcCluster);
         Assert.StartsWith("https://", Web3.Instance.customRpc);
