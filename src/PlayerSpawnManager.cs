@@ -165,8 +165,7 @@ public class PlayerSpawnManager : NetworkBehaviour
         {
             Debug.LogError("Player prefab doesn't have a NetworkObject component!");
             Destroy(playerObject);
-            spawnPointsOccupied[availableSpawnIndex] = false;
-            playerSpawnAssignments.Remove(clientId);
+            FreeSpawnPoint(clientId);
         }
     }
     
