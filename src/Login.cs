@@ -19,7 +19,7 @@ public class Login : MonoBehaviour
     {
         SetupWeb3();
         
-        loginBtn.onClick.AddListener(LoginWithTweeter);
+        loginBtn.onClick.AddListener(LoginWithTwitter);
     }
 
     private void SetupWeb3()
@@ -34,7 +34,7 @@ public class Login : MonoBehaviour
         }
     }
 
-    private async void LoginWithTweeter()
+    private async void LoginWithTwitter()
     {
         // account is null when sign-in fails or is cancelled, and then nothing else runs.
         var account = await Web3.Instance.LoginWeb3Auth(Provider.TWITTER);
