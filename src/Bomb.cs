@@ -74,7 +74,7 @@ public class Bomb : NetworkBehaviour
     private void ExplodeClientRpc()
     {
         // Explosion Visual Effect
-        GameObject explosionClone = Instantiate(explosionPrefab, transform.position, Quaternion.identity);
+        Instantiate(explosionPrefab, transform.position, Quaternion.identity);
 
         // Remove the bomb from the scene, but keep the effect
         GetComponent<MeshRenderer>().enabled = false;
